@@ -64,6 +64,12 @@ namespace KRlEmpleWCF
             return filas.ToArray();
         }
 
+        /// <summary>The first column of the rows of sql.</summary>
+        static object[] PrimeraColumna(string sql, params object[] valores)
+        {
+            return Consultar(sql, valores).Select(f => ((object[])f)[0]).ToArray();
+        }
+
         static string Tabla(string nombre)
         {
             return "\"" + nombre.Replace("\"", "\"\"") + "\"";
@@ -121,15 +127,13 @@ namespace KRlEmpleWCF
         public object AS_GetProviderNames()
         {
             Verificar();
-            return string.Join(",", Consultar("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", null)
-                .Select(f => ((object[])f)[0]));
+            return string.Join(",", PrimeraColumna("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name"));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             Verificar();
-            return Consultar("SELECT name FROM pragma_table_info(?) ORDER BY cid", new object[] { ProviderName })
-                .Select(f => ((object[])f)[0]).ToArray();
+            return PrimeraColumna("SELECT name FROM pragma_table_info(?) ORDER BY cid", ProviderName);
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options,
@@ -170,12 +174,12 @@ namespace KRlEmpleWCF
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             Verificar();
-            object[] columnas = Consultar("SELECT name FROM pragma_table_info(?) WHERE cid = 0", new object[] { ProviderName });
+            object[] columnas = PrimeraColumna("SELECT name FROM pragma_table_info(?) WHERE cid = 0", ProviderName);
             if (columnas.Length == 0)
             {
                 return null;
             }
-            string columna = (string)((object[])columnas[0])[0];
+            string columna = (string)columnas[0];
             object[] filas = Consultar("SELECT * FROM " + Tabla(ProviderName) + " WHERE " + Tabla(columna) + " = ?",
                 new object[] { Row });
             return filas.FirstOrDefault();
