@@ -26,6 +26,12 @@ namespace KRlEmpleBD.Tests
             return emple;
         }
 
+        /// <summary>The operation and arguments that the server recorded for usuario's call.</summary>
+        static object[] Llamada(KRlEmple emple, string usuario)
+        {
+            return (object[])Servidor.Sql(emple, "SELECT operacion, argumentos FROM Llamadas WHERE usuario = ?", usuario)[0];
+        }
+
         [Fact]
         public void SetAppserver_PointsTheNextCallsAtTheNewServer()
         {
@@ -124,8 +130,7 @@ namespace KRlEmpleBD.Tests
             string usuario = Servidor.Tabla();
             using KRlEmple emple = servidor.Conectar(usuario);
             emple.ActualizarSalidas("PRG01");
-            Assert.Equal(new object[] { "ActualizarSalidas", "PRG01" }, (object[])Servidor.Sql(emple,
-                "SELECT operacion, argumentos FROM Llamadas WHERE usuario = ?", usuario)[0]);
+            Assert.Equal(new object[] { "ActualizarSalidas", "PRG01" }, Llamada(emple, usuario));
         }
 
         [Fact]
@@ -142,8 +147,7 @@ namespace KRlEmpleBD.Tests
             string usuario = Servidor.Tabla();
             using KRlEmple emple = servidor.Conectar(usuario);
             Assert.Equal(2, emple.GenerarRMT(new object[] { "2026", 12 }));
-            Assert.Equal(new object[] { "GenerarRMT", "2026|12" }, (object[])Servidor.Sql(emple,
-                "SELECT operacion, argumentos FROM Llamadas WHERE usuario = ?", usuario)[0]);
+            Assert.Equal(new object[] { "GenerarRMT", "2026|12" }, Llamada(emple, usuario));
         }
 
         [Fact]
@@ -152,8 +156,7 @@ namespace KRlEmpleBD.Tests
             string usuario = Servidor.Tabla();
             using KRlEmple emple = servidor.Conectar(usuario);
             emple.AsignaEmpresa(new object[] { "EMP1" });
-            Assert.Equal(new object[] { "AsignaEmpresa", "EMP1" }, (object[])Servidor.Sql(emple,
-                "SELECT operacion, argumentos FROM Llamadas WHERE usuario = ?", usuario)[0]);
+            Assert.Equal(new object[] { "AsignaEmpresa", "EMP1" }, Llamada(emple, usuario));
         }
 
         [Fact]
