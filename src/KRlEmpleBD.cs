@@ -693,13 +693,17 @@ namespace KRlEmpleBD
             }
         }
         /// <summary>
-        /// Stores the endpoint arguments for later reconnects, then replaces the channel with a new
-        /// one built from them.
+        /// Stores the endpoint arguments for later reconnects, aborts the previous channel so that
+        /// its session is released, then replaces it with a new one built from them.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF> Se = new ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF>(valueA, valueB);
             
             com = Se.Channel;

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 
 using KRlEmpleBD;
 using Xunit;
@@ -60,12 +62,16 @@ namespace KRlEmpleBD.Tests
             rechazado.Set_Appserver("localhost", servidor.Puerto);
             rechazado.ProgramLogin(new object[] { "" }, out object datos, out string error);
 
+            IClientChannel anterior = (IClientChannel)typeof(KRlEmple)
+                .GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(registros);
+
             servidor.Detener();
             servidor.Iniciar();
 
             object parametros = DBNull.Value;
             object[] filas = (object[])registros.AS_GetRecords("", -1, out int recs, 0, "SELECT 7", ref parametros, ref owner);
             Assert.Equal(new object[] { 7L }, (object[])filas[0]);
+            Assert.Equal(CommunicationState.Closed, anterior.State);
             Assert.Equal(new object[] { 8L }, (object[])Servidor.Sql(sql, "SELECT 8")[0]);
             COMException exc = Assert.Throws<COMException>(() => generico.Generic(new object[] { 1 }, out datos));
             Assert.EndsWith(Inactividad, exc.Message);
