@@ -17,7 +17,7 @@ namespace KRlEmpleBD
     [ComVisible(true)]
     public interface IKRlEmple
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -52,9 +52,9 @@ namespace KRlEmpleBD
         /// </summary>
         object g_data_in, g_data_out;
         /// <summary>
-        /// g_valueA and g_valueB keep the Set_Appserver arguments for the same reconnect.
+        /// g_host and g_port keep the Set_Appserver arguments for the same reconnect.
         /// </summary>
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_host, g_port;
 
         /// <summary>
         /// This is the user-facing text sent back when a call times out or the link drops and no
@@ -684,7 +684,7 @@ namespace KRlEmpleBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A return of 1 is treated as a rejected login and raised with the server's error
             // text. A transport failure during this login returns 0 and so does not throw here.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -696,15 +696,15 @@ namespace KRlEmpleBD
         /// Stores the endpoint arguments for later reconnects, aborts the previous channel so that
         /// its session is released, then replaces it with a new one built from them.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF> Se = new ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF>(valueA, valueB);
+            ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF> Se = new ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF>(host, port);
             
             com = Se.Channel;
         }
