@@ -440,8 +440,7 @@ namespace KRlEmpleBD
         {
             try
             {
-                DateTime resultado = com.BuscarFechaServidor();
-                return resultado;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fault)
             {
@@ -541,8 +540,7 @@ namespace KRlEmpleBD
             try
             {
                 object[] data = (object[])pDataIN;
-                int resultado = com.GenerarRMT(data);
-                return resultado;
+                return com.GenerarRMT(data);
             }
             catch (FaultException fault)
             {
@@ -704,9 +702,7 @@ namespace KRlEmpleBD
             {
                 ((IClientChannel)com).Abort();
             }
-            ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF> Se = new ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF>(host, port);
-            
-            com = Se.Channel;
+            com = new ValreviaDiscovery.ServiceWrapper<IKRlEmpleWCF>(host, port).Channel;
         }
 
 
