@@ -139,7 +139,7 @@ namespace KRlEmpleBD
             object[] Params_out;
             // An array passes through unchanged. Any other single value, such as 5, is sent as the
             // one-element array { 5 }.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 Params_out = (object[])Params;
             }
